@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using EveNavD.Core;
+using EveNavD.Nav;
 
 namespace EveNavD.Drones
 {
