@@ -422,12 +422,9 @@ namespace EveNavD.Drones
                         continue;
                     }
                 }
-                // Otherwise push an attack-position order at the hive.
+                // Otherwise push an attack-position order at the hive. The cooldown is left to run
+                // down, so no enemy order follows until it reaches 0.
                 IssuePosOrder(ref fc, hivePos, player);
-                // Reached on every tick that did not just issue an enemy order, including ticks
-                // inside the cooldown. Resetting to 0 lets the next tick issue an enemy order
-                // again if the other conditions hold.
-                _reissueCooldown[s] = 0;
             }
         }
 

@@ -108,7 +108,7 @@ public class SpaceSector
     public CombatSpaceSystem combatSpaceSystem = new CombatSpaceSystem();
     public EnemyData[] enemyPool = new EnemyData[8];
     public int enemyCursor = 1;
-    public CraftData[] craftPool = new CraftData[8];
+    public CraftData[] craftPool = new CraftData[64];
     public int craftCursor = 1;
     /// <summary>The sector's own astros (hives among them), indexed by sector astro id − 1000000.</summary>
     public AstroData[] astros = new AstroData[8];
@@ -128,7 +128,7 @@ public class CombatSpaceSystem
 /// <summary>Entries live at their id; id 0 is never used, and cursor is the next id.</summary>
 public class DataPool<T> where T : struct
 {
-    public T[] buffer = new T[8];
+    public T[] buffer = new T[64];
     public int cursor = 1;
 
     public int Add(T item)
