@@ -27,8 +27,7 @@ namespace EveNavD.Drones
 
         /// <summary>
         /// _grab is the cursor's offset inside the panel at press time. _live is the drag position
-        /// before clamping and snapping, and it is _live, not the drawn rect, that is saved on
-        /// release.
+        /// after clamping and snapping, as drawn, and it is saved on release.
         /// </summary>
         private static bool _dragging;
         private static Vector2 _grab;
@@ -129,12 +128,14 @@ namespace EveNavD.Drones
                         Rect[] others = ov.width > 1f ? new[] { ov } : null;
                         // The overview is passed as a snap target only when it has a real rect.
                         panel = Ui.SnapRect(panel, sw, sh, others, SnapDist, SnapMargin, SnapGap, 64f);
+                        _live = new Vector2(panel.x, panel.y);
                     }
                     else
                     {
-                        // Releasing the button ends the drag and saves the position, so later
-                        // frames use it instead of docking.
+                        // Releasing the button ends the drag and saves the position, so this
+                        // frame and later ones use it instead of docking.
                         _dragging = false;
+                        panel = new Rect(_live.x, _live.y, panel.width, panel.height);
                         if (DroneCfg.PanelX != null && DroneCfg.PanelTop != null)
                         {
                             DroneCfg.PanelX.Value = _live.x;
