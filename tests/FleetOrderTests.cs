@@ -67,7 +67,7 @@ public class FleetOrderTests : PluginTest
             case "hive gone": GameMain.spaceSector.astros[42].id = 0; break;
         }
         Assert.Equal(new[] { tip }, Launch());
-        Assert.Equal(0, FleetCount(out _, out _));
+        Assert.Equal(0, LaunchedFleets(out _, out _));
     }
 
     [Fact]
@@ -104,7 +104,7 @@ public class FleetOrderTests : PluginTest
         Module.moduleFleets = Enumerable.Repeat(new ModuleFleet { fleetEnabled = true, fighterCount = 1 }, 10).ToArray();
         Assert.Equal("Launched 8 fleet(s) at Hive K-42", Launch().Single());
         Assert.Equal(0, Module.moduleFleets[8].fleetId);
-        Assert.Equal(8, FleetCount(out int engaged, out _));
+        Assert.Equal(8, LaunchedFleets(out int engaged, out _));
         Assert.Equal(8, engaged);
     }
 
@@ -115,7 +115,7 @@ public class FleetOrderTests : PluginTest
         Host.Tick();
         Assert.Equal("PP", Orders());
         Assert.True(Module.moduleFleets[0].inCommand);
-        FleetCount(out int engaged, out _);
+        LaunchedFleets(out int engaged, out _);
         Assert.Equal(2, engaged);
     }
 
@@ -140,7 +140,7 @@ public class FleetOrderTests : PluginTest
         Assert.Equal(new[] { tip }, RealtimeTip.Shown);
         Assert.Equal("--", Orders());
         Assert.False(Module.moduleFleets[1].inCommand);
-        FleetCount(out int engaged, out _);
+        LaunchedFleets(out int engaged, out _);
         Assert.Equal(0, engaged);
         Assert.Equal(warning == null ? 0 : 2, ManualLogSource.Lines.Count(l => warning != null && l.Contains(warning)));
     }
@@ -193,7 +193,7 @@ public class FleetOrderTests : PluginTest
         Assert.Equal(new[] { Fleet(0).craftId, Fleet(1).craftId }, crafts);
     }
 
-    private static int FleetCount(out int engaged, out int idle)
+    private static int LaunchedFleets(out int engaged, out int idle)
     {
         FleetCommand.GetCounts(out int total, out idle, out engaged);
         return GameMain.spaceSector.combatSpaceSystem.fleets.cursor - 1;
