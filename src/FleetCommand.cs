@@ -382,7 +382,8 @@ namespace EveNavD.Drones
                 // The drift check runs only when the craft's position resolves; otherwise it is
                 // skipped and the slot stays assigned. SquadLeash allows 3000 units more than
                 // LeashRange (78000 against 75000).
-                if (TryGetSquadPos(sector, fc.craftId, out squadPos))
+                bool squadPosKnown = TryGetSquadPos(sector, fc.craftId, out squadPos);
+                if (squadPosKnown)
                 {
                     if ((squadPos - player.uPosition).magnitude > SquadLeash)
                     {
@@ -413,14 +414,19 @@ namespace EveNavD.Drones
                 if (enemyId > 0 && inNative && _reissueCooldown[s] <= 0)
                 {
                     // Example: a squad 2500 units from the hive gets the enemy order; at 3500
-                    // units it falls through to the position order.
-                    if ((squadPos - hivePos).magnitude < 3000.0)
+                    // units, or with no resolved position, it falls through to the position order.
+                    if (squadPosKnown && (squadPos - hivePos).magnitude < 3000.0)
                     {
                         // Close to the hive: attack its enemy and hold off for a few ticks.
                         IssueEnemyOrder(sector, ref fc, enemyId);
                         _reissueCooldown[s] = 6;
                         continue;
                     }
+                }
+                // A squad already attacking the hive's current enemy keeps that order.
+                if (enemyId > 0 && fc.target.type == ETargetType.Enemy && fc.target.id == enemyId)
+                {
+                    continue;
                 }
                 // Otherwise push an attack-position order at the hive. The cooldown is left to run
                 // down, so no enemy order follows until it reaches 0.

@@ -113,7 +113,7 @@ public class FleetOrderTests : PluginTest
     {
         Launch();
         Host.Tick();
-        Assert.Equal("PP", Orders());
+        Assert.Equal("EE", Orders());
         Assert.True(Module.moduleFleets[0].inCommand);
         LaunchedFleets(out int engaged, out _);
         Assert.Equal(2, engaged);
@@ -146,28 +146,39 @@ public class FleetOrderTests : PluginTest
     }
 
     [Fact]
-    public void SquadAttacksTheHiveEnemyOnlyNearTheHiveWithAnEmptyTargetAndAfterItsCooldown()
+    public void SquadKeepsAttackingTheHiveEnemyAndGetsANewOneOnlyNearTheHiveWithAnEmptyTargetAfterItsCooldown()
     {
-        // Launched 5000 units from the hive, the squads stay on the position order.
+        // Launched 5000 units from the hive, the squads keep the enemy order they got at launch;
+        // when that enemy dies they go on the position order and stay on it.
         GameMain.mainPlayer.uPosition = new VectorLF3(35000, 0, 0);
         Launch();
-        for (int tick = 0; tick < 3; tick++)
-        {
-            Host.Tick();
-            Assert.Equal("PP", Orders());
-        }
-
-        // Launched 2000 units from the hive.
-        Module.moduleFleets[0].fleetId = Module.moduleFleets[1].fleetId = 0;
-        GameMain.mainPlayer.uPosition = Host.NearHive;
-        Launch();
         var seen = new List<string>();
-        for (int tick = 0; tick < 8; tick++)
+        Host.Tick();
+        seen.Add(Orders());
+        GameMain.spaceSector.enemyPool[1].id = 0;
+        for (int tick = 0; tick < 3; tick++)
         {
             Host.Tick();
             seen.Add(Orders());
         }
-        Assert.Equal(new[] { "PP", "EE", "PP", "PP", "PP", "PP", "PP", "EE" }, seen);
+        Assert.Equal(new[] { "EE", "PP", "PP", "PP" }, seen);
+
+        // Launched 2000 units from the hive; each time the game empties the targets, the squads
+        // get the next enemy order only once the cooldown of the last one has run down.
+        Module.moduleFleets[0].fleetId = Module.moduleFleets[1].fleetId = 0;
+        GameMain.mainPlayer.uPosition = Host.NearHive;
+        Launch();
+        seen.Clear();
+        for (int tick = 0; tick < 8; tick++)
+        {
+            if (tick == 0 || tick == 2)
+            {
+                Fleet(0).target = Fleet(1).target = default;
+            }
+            Host.Tick();
+            seen.Add(Orders());
+        }
+        Assert.Equal(new[] { "EE", "EE", "PP", "PP", "PP", "PP", "EE", "EE" }, seen);
     }
 
     [Fact]
