@@ -407,11 +407,11 @@ namespace EveNavD.Drones
                 int enemyId = FindHiveEnemy(sector, hiveAstroId);
                 // True only when the fleet's target is completely empty, with no type, id or astro
                 // id. Only in that state may an enemy order replace the position order.
-                bool inNative =
+                bool targetEmpty =
                     fc.target.type == ETargetType.None &&
                     fc.target.id == 0 &&
                     fc.target.astroId == 0;
-                if (enemyId > 0 && inNative && _reissueCooldown[s] <= 0)
+                if (enemyId > 0 && targetEmpty && _reissueCooldown[s] <= 0)
                 {
                     // Example: a squad 2500 units from the hive gets the enemy order; at 3500
                     // units, or with no resolved position, it falls through to the position order.
@@ -551,8 +551,8 @@ namespace EveNavD.Drones
             // The order is built from the player's current position and rotation, with the hive
             // position as the destination.
             Quaternion rot = player.uRotation;
-            VectorLF3 spos = player.uPosition;
-            fc.GiveAttackPosOrder(ref spos, ref rot, hivePos, true);
+            VectorLF3 playerPos = player.uPosition;
+            fc.GiveAttackPosOrder(ref playerPos, ref rot, hivePos, true);
         }
 
         /// <summary>Find a live, non-invincible enemy pool entry whose astroId or originAstroId
