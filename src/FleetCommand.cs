@@ -353,7 +353,7 @@ namespace EveNavD.Drones
                     _assignedHive[s] = 0;
                     continue;
                 }
-                // (a) Hive still alive?
+                // Hive still alive?
                 VectorLF3 hivePos;
                 // The hive counts as gone when its sector astro entry is out of range or has id 0.
                 // The order is cancelled and inCommand cleared before the slot is dropped.
@@ -365,7 +365,7 @@ namespace EveNavD.Drones
                     Tip("目标黑雾巢穴已消失，舰队返航");
                     continue;
                 }
-                // (b) Leash — release and return home.
+                // Leash — release and return home.
                 if ((hivePos - player.uPosition).magnitude > LeashRange)
                 {
                     // The leash uses the hive's current position against the player's, so the
@@ -395,7 +395,7 @@ namespace EveNavD.Drones
                         continue;
                     }
                 }
-                // (c) Keep them pointed at the hive.
+                // Keep them pointed at the hive.
                 if (_reissueCooldown[s] > 0)
                 {
                     // Decremented once for each tick that reaches this step.
