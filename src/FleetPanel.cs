@@ -72,7 +72,7 @@ namespace EveNavD.Drones
             float sw = Screen.width / scale;
             float sh = Screen.height / scale;
             // Example: 26 + 8 + 3 × 22 + 8 = 108 units tall.
-            float h = TitleH + 8 + RowH + RowH + RowH + 8;
+            float h = TitleH + Pad + RowH + RowH + RowH + Pad;
             // Without a saved position, dock under the overview; if the overview has no rect
             // (width < 1), fall back to the right edge of the screen.
             float x;
@@ -159,7 +159,7 @@ namespace EveNavD.Drones
 
             // Rows start 8 units below the title divider. Example: with the panel at y 100, the
             // first row is at 135.
-            float y = panel.y + 8f + TitleH + 1f;
+            float y = panel.y + Pad + TitleH + 1f;
             Row(panel, y, L10n.T("交战中", "Engaged"), engaged, EngagedColor); y += RowH;
             Row(panel, y, L10n.T("空闲", "Idle"), idle, IdleColor); y += RowH;
             Row(panel, y, L10n.T("可用编队", "Available"), total, TotalColor);
